@@ -1,0 +1,8 @@
+namespace mock.model
+{
+    public enum ResultState
+    {
+        Ok,
+        Fail
+    }
+}

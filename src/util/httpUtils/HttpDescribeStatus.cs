@@ -1,0 +1,9 @@
+namespace mock.util.httpUtils
+{
+    /// <summary>
+    /// Descriptive status carried by HttpRefusedException.
+    /// </summary>
+    public enum HttpDescribeStatus
+    {
+    }
+}
