@@ -102,8 +102,8 @@ namespace mock.tests
             Assert.Equal(ResultState.Fail, refused.ResultState);
             Assert.Equal("SHD-0102", refused.StatusCode);
 
-            var unreachable = new ApiRequest("http://127.0.0.1:" + FreePort() + "/gw", "demo-app", "demo-secret",
-                "RELEASE", "127.0.0.1", "pc", "device-1", "mac").PostForm("/demo/echo", token, null, "city=Paris");
+            var unreachable = NewApi("demo-secret", "http://127.0.0.1:" + FreePort())
+                .PostForm("/demo/echo", token, null, "city=Paris");
             Assert.Equal(ResultState.Fail, unreachable.ResultState);
             Assert.Equal(ErrorCode.NETWORK_ERROR, unreachable.StatusCode);
         }
@@ -114,9 +114,9 @@ namespace mock.tests
                 "http://example.local/app", "pc", "mac", "test");
         }
 
-        private ApiRequest NewApi(string appSecret)
+        private ApiRequest NewApi(string appSecret, string url = null)
         {
-            return new ApiRequest(_url + "/gw", "demo-app", appSecret, "RELEASE", "127.0.0.1", "pc", "device-1", "mac");
+            return new ApiRequest((url ?? _url) + "/gw", "demo-app", appSecret, "RELEASE", "127.0.0.1", "pc", "device-1", "mac");
         }
 
         private void AssertGatewayAccepts(string token, string user)
