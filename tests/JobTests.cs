@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using mock.api.gw;
 using mock.model;
 using mock.model.api.gw;
@@ -42,6 +43,10 @@ namespace mock.tests
             Assert.Equal(ResultState.Fail, wrong.ResultState);
             Assert.Equal("1001", wrong.StatusCode);
             Assert.Equal("invalid user name or password", wrong.Message);
+
+            var noMessage = NewSso(ServeOnce("{\"code\":\"1009\"}")).Login("alice", "alice-pass");
+            Assert.Equal(ResultState.Fail, noMessage.ResultState);
+            Assert.Equal("1009", noMessage.StatusCode);
         }
 
         [Fact]
@@ -92,11 +97,12 @@ namespace mock.tests
         {
             var token = NewSso().Login("alice", "alice-pass").Data;
 
-            var post = NewApi("demo-secret").PostForm("/demo/echo", token, null, "city=Paris&lang=en");
+            var post = NewApi("demo-secret").PostForm("/demo/echo", token, null, "city=Paris&lang=en&note=%22a%5Cb%22%0A");
             Assert.Equal(ResultState.Ok, post.ResultState);
             var form = JObject.Parse(post.Data)["form"];
             Assert.Equal("Paris", (string)form["city"]);
             Assert.Equal("en", (string)form["lang"]);
+            Assert.Equal("\"a\\b\"\n", (string)form["note"]);
 
             var refused = NewApi("wrong-secret").PostForm("/demo/echo", token, null, "city=Paris");
             Assert.Equal(ResultState.Fail, refused.ResultState);
@@ -108,9 +114,9 @@ namespace mock.tests
             Assert.Equal(ErrorCode.NETWORK_ERROR, unreachable.StatusCode);
         }
 
-        private MockSso NewSso()
+        private MockSso NewSso(string url = null)
         {
-            return new MockSso(_url + "/sso", _server.PublicKey, _server.PublicKey, "demo-app", "login-key",
+            return new MockSso((url ?? _url) + "/sso", _server.PublicKey, _server.PublicKey, "demo-app", "login-key",
                 "http://example.local/app", "pc", "mac", "test");
         }
 
@@ -124,6 +130,23 @@ namespace mock.tests
             var post = NewApi("demo-secret").PostForm("/demo/echo", token, null, "a=1");
             Assert.Equal(ResultState.Ok, post.ResultState);
             Assert.Equal(user, (string)JObject.Parse(post.Data)["user"]);
+        }
+
+        // A server on a free loopback port that answers its first request with the given body.
+        private static string ServeOnce(string body)
+        {
+            var url = "http://127.0.0.1:" + FreePort();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url + "/");
+            listener.Start();
+            listener.GetContextAsync().ContinueWith(context =>
+            {
+                var bytes = Encoding.UTF8.GetBytes(body);
+                context.Result.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Result.Response.Close();
+                listener.Close();
+            });
+            return url;
         }
 
         private static int FreePort()

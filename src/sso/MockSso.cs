@@ -29,8 +29,8 @@ namespace mock.sso
 
         /// <summary>
         /// Holds the session TGT; it is set by the login methods and read by logout, refresh and
-        /// GetCurrLoginTgt. It is null before any login, and instances are not synchronized across
-        /// threads.
+        /// GetCurrLoginTgt. It is null before any login and after a logout, and instances are not
+        /// synchronized across threads.
         /// </summary>
         private string _curTgt;
 
@@ -215,12 +215,13 @@ namespace mock.sso
                     if (code == 1.ToString())
                     {
                         result.ResultState = ResultState.Ok;
+                        _curTgt = null;
                     }
                     else
                     {
                         result.ResultState = ResultState.Fail;
                         result.StatusCode = code;
-                        result.Message = JObject.Parse(postResult.ReturnData).GetValue("message").ToString();
+                        result.Message = JObject.Parse(postResult.ReturnData).GetValue("message")?.ToString();
                     }
                 }
                 else
@@ -415,9 +416,8 @@ namespace mock.sso
                 var jsonValue = JObject.Parse(result.ReturnData);
                 var code = jsonValue.GetValue("code").ToString();
 
-                // This cast runs before the code check and throws if data is not an object, even
-                // on failure replies.
-                var data = (JObject) jsonValue.GetValue("data");
+                // data is null here when it is not an object, as on a failure reply.
+                var data = jsonValue.GetValue("data") as JObject;
                 if (code == 1.ToString())
                 {
                     return data.GetValue("token").ToString();
@@ -485,13 +485,23 @@ namespace mock.sso
 
         private void HandleError(Exception ex,ResultModel<string> resultModel)
         {
-            // A message is treated as JSON only when "code" appears after position 0; otherwise a
-            // JSON message without a "message" key throws from inside this handler.
+            // A message is read as a server reply only when "code" appears after position 0 and it
+            // parses as JSON with a "code" key; a reply without "message" leaves Message null.
+            JObject jsonValue = null;
             if (ex.Message.IndexOf("code", StringComparison.Ordinal) > 0)
             {
-                var jsonValue = JObject.Parse(ex.Message);
+                try
+                {
+                    jsonValue = JObject.Parse(ex.Message);
+                }
+                catch (JsonReaderException)
+                {
+                }
+            }
+            if (jsonValue?.GetValue("code") != null)
+            {
                 resultModel.StatusCode = jsonValue.GetValue("code").ToString();
-                resultModel.Message = jsonValue.GetValue("message").ToString();
+                resultModel.Message = jsonValue.GetValue("message")?.ToString();
             }
             else
             {

@@ -106,14 +106,10 @@ namespace mock.api.gw
                 {
                     #region  转换返回数据
                     string mes = postResult.ReturnData;
-                    // Every backslash is stripped, including escapes inside string values, so a
-                    // value containing a literal backslash or escaped quote is altered before
-                    // parsing.
-                    mes = mes.Replace("\\", "");
-                    // The body arrives as a JSON string literal wrapping the real object; this
-                    // drops the first and last characters (the outer quotes). A body shorter than
-                    // two characters throws here and becomes LOCAL_INNER_ERROR.
-                    mes = mes.Substring(1, mes.Length - 2);
+                    // The body arrives as a JSON string literal wrapping the real object; reading it
+                    // as a JSON string drops the outer quotes and undoes its escapes. A body that
+                    // is not such a literal throws or yields null, and becomes LOCAL_INNER_ERROR.
+                    mes = JsonConvert.DeserializeObject<string>(mes);
                     // Ordinal search for "statusCode" past position 0; a body without that key is
                     // treated as success and its data is returned directly.
                     if (mes.IndexOf("statusCode", StringComparison.Ordinal) > 0)
