@@ -81,8 +81,6 @@ namespace mock.api.gw
             var result = new ResultModel<string>();
             try
             {
-                string wrapParam = param;
-
                 //生成头部信息
                 IDictionary<string, string> wrapFixedHead = GetWrapFixedHead(relativeUrl, param);
                 // These Add calls throw if a key already exists; the names must stay distinct from
@@ -100,7 +98,7 @@ namespace mock.api.gw
                     postResult = httpProxy.PostData(
                    _apiRootUrl + relativeUrl,
                    wrapFixedHead,
-                   wrapParam);
+                   param);
                 }
                 if (postResult.ReturnStatusCode == System.Net.HttpStatusCode.OK)
                 {
