@@ -212,7 +212,7 @@ namespace mock.sso
                     var code = jsonValue.GetValue("code").ToString();
                     // The SSO endpoints report success as code "1", except the at login, which
                     // uses "success".
-                    if (code == 1.ToString())
+                    if (code == "1")
                     {
                         result.ResultState = ResultState.Ok;
                         _curTgt = null;
@@ -418,7 +418,7 @@ namespace mock.sso
 
                 // data is null here when it is not an object, as on a failure reply.
                 var data = jsonValue.GetValue("data") as JObject;
-                if (code == 1.ToString())
+                if (code == "1")
                 {
                     return data.GetValue("token").ToString();
                 }
@@ -441,7 +441,7 @@ namespace mock.sso
             {
                 var jsonValue = JObject.Parse(result.ReturnData);
                 var code = jsonValue.GetValue("code").ToString();
-                if (code == 1.ToString())
+                if (code == "1")
                 {
                     return jsonValue.GetValue("data").ToString();
                 }

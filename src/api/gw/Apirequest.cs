@@ -116,7 +116,7 @@ namespace mock.api.gw
                         var code = jsonValue.GetValue("statusCode").ToString();
                         // The server's status is compared as text, so only the exact string "1"
                         // counts as success.
-                        if (code == 1.ToString())
+                        if (code == "1")
                         {
                             var respModel = JsonConvert.DeserializeObject<ApiResultModel>(mes);
                             // Data is re-serialized to JSON text, so callers always get a JSON
