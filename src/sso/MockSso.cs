@@ -221,7 +221,7 @@ namespace mock.sso
                     {
                         result.ResultState = ResultState.Fail;
                         result.StatusCode = code;
-                        result.Message = JObject.Parse(postResult.ReturnData).GetValue("message")?.ToString();
+                        result.Message = jsonValue.GetValue("message")?.ToString();
                     }
                 }
                 else
