@@ -34,9 +34,9 @@ namespace mock.example
             Print("Logout", sso.Logout());
         }
 
-        private static ResultModel<string> Print(string job, ResultModel<string> result)
+        private static ResultModel<string> Print(string call, ResultModel<string> result)
         {
-            Console.WriteLine("{0}: {1} {2} {3} {4}", job, result.ResultState, result.StatusCode, result.Message, result.Data);
+            Console.WriteLine("{0}: {1} {2} {3} {4}", call, result.ResultState, result.StatusCode, result.Message, result.Data);
             return result;
         }
     }

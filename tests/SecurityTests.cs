@@ -13,14 +13,14 @@ using Xunit;
 namespace mock.tests
 {
     /// <summary>
-    /// One test a job of MockSso and ApiRequest, against the stand-in started on a free loopback port.
+    /// One test per public call of MockSso and ApiRequest, against the stand-in started on a free loopback port.
     /// </summary>
-    public class JobTests : IDisposable
+    public class SecurityTests : IDisposable
     {
         private readonly string _url = "http://127.0.0.1:" + FreePort();
         private readonly StubServer _server;
 
-        public JobTests()
+        public SecurityTests()
         {
             _server = new StubServer(_url + "/");
         }
